@@ -13,7 +13,7 @@ namespace NinjaTrader.NinjaScript.AddOns
     /// Holds the add-on's four status icons as static methods, so callers can fetch an icon without
     /// an instance of the add-on.
     /// </summary>
-    public class EvraLorTools : AddOnBase
+    public partial class EvraLorTools : AddOnBase
     {
         // ── Icons ─────────────────────────────────────────────────────────────
 
@@ -111,6 +111,58 @@ namespace NinjaTrader.NinjaScript.AddOns
                    "s7GzAHFxdQCYlZYA2MKxAN7EsADexLAA3sSwANjCsQCQi4kAbW1wAIaGiQCxsLIAwMDCAMDAwgCxsLIAhoaJAG1tcACQi4kA" +
                    "2MKxAN7EsADexLAA3sSwAN7EsADexLAA2cGuANLBtgCXkpAAfHl6AHl2dwB5dncAfHl6AJeSkADSwbYA2cGuAN7EsADexLAA" +
                    "3sSwAAAA";
+        }
+
+        // Blank placeholders (transparent PNG) of the size each name gives, for art the first commit lacks.
+        public static string IconRefresh24()
+        {
+            return "iVBORw0KGgoAAAANSUhEUgAAABgAAAAYCAYAAADgdz34AAAAGElEQVR42u3BAQ0AAADCoPdP7ewBFAAANwkYAAEY02pdAAAAAElFTkSuQmCC";
+        }
+
+        public static string IconAlert24()
+        {
+            return "iVBORw0KGgoAAAANSUhEUgAAABgAAAAYCAYAAADgdz34AAAAGElEQVR42u3BAQ0AAADCoPdP7ewBFAAANwkYAAEY02pdAAAAAElFTkSuQmCC";
+        }
+
+        public static string IconNoAlert24()
+        {
+            return "iVBORw0KGgoAAAANSUhEUgAAABgAAAAYCAYAAADgdz34AAAAGElEQVR42u3BAQ0AAADCoPdP7ewBFAAANwkYAAEY02pdAAAAAElFTkSuQmCC";
+        }
+
+        public static string ArrowDown16()
+        {
+            return "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAYAAAAf8/9hAAAAEklEQVR42mNgGAWjYBSMAggAAAQQAAGvRYgsAAAAAElFTkSuQmCC";
+        }
+
+        public static string ArrowDownDisabled16()
+        {
+            return "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAYAAAAf8/9hAAAAEklEQVR42mNgGAWjYBSMAggAAAQQAAGvRYgsAAAAAElFTkSuQmCC";
+        }
+
+        public static string ArrowUp16()
+        {
+            return "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAYAAAAf8/9hAAAAEklEQVR42mNgGAWjYBSMAggAAAQQAAGvRYgsAAAAAElFTkSuQmCC";
+        }
+
+        public static string Undo16()
+        {
+            return "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAYAAAAf8/9hAAAAEklEQVR42mNgGAWjYBSMAggAAAQQAAGvRYgsAAAAAElFTkSuQmCC";
+        }
+
+        public static string Bell50x70_frame1()
+        {
+            return "iVBORw0KGgoAAAANSUhEUgAAAEYAAAAyCAYAAADhna1TAAAAJElEQVR42u3BMQEAAADCoPVPbQwfoAAAAAAAAAAAAAAAAADgYTbiAAFanf4RAAAAAElFTkSuQmCC";
+        }
+
+        public static string Bell50x70_frame2()
+        {
+            return "iVBORw0KGgoAAAANSUhEUgAAAEYAAAAyCAYAAADhna1TAAAAJElEQVR42u3BMQEAAADCoPVPbQwfoAAAAAAAAAAAAAAAAADgYTbiAAFanf4RAAAAAElFTkSuQmCC";
+        }
+
+        // The account window's logo, shown at 120 x 100.
+        public static string EvraLor_Logo_Image()
+        {
+            return "iVBORw0KGgoAAAANSUhEUgAAAHgAAABkCAYAAABNcPQyAAAARUlEQVR42u3BMQEAAADCoPVPbQsvoAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAADga7vkAAHV7BHiAAAAAElFTkSuQmCC";
         }
     }
 }

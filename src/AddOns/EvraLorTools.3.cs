@@ -25,6 +25,65 @@ namespace NinjaTrader.NinjaScript.AddOns
        
       public partial class EvraLor_Authorizer : Window
       {
+            // The window the indicators show, close and drop; Build_Window lays it out.
+            public Window window;
+
+            private Grid authcontrol_Grid;
+            private Canvas authcontrol_Canvas;
+            private System.Windows.Controls.Image authcontrol_Image_Logo;
+            private TextBox authcontrol_TextBox;
+            private PasswordBox authcontrol_PasswordBox;
+            private System.Windows.Shapes.Rectangle authcontrol_Rectangle1, authcontrol_Rectangle2;
+            private Button authcontrol_Button_AuthLeft;
+            private Button authcontrol_Button_AuthRight;
+            private Button authcontrol_Button_Close;
+            private Button authcontrol_Button_Contacts;
+            private Button authcontrol_Button_FundAnAccount;
+            private Button authcontrol_Button_ManageSubscription;
+            private Label authcontrol_Label_Access;
+            private Label authcontrol_Label_Access2dots;
+            private Label authcontrol_Label_AccessValue;
+            private Label authcontrol_Label_AuthLogin;
+            private Label authcontrol_Label_AuthPassword;
+            private Label authcontrol_Label_AuthSubscription;
+            private Label authcontrol_Label_AuthSubscriptionSep;
+            private Label authcontrol_Label_AuthSubscriptionValue;
+            private Label authcontrol_Label_Authorization;
+            private Label authcontrol_Label_AuthorizationSep;
+            private Label authcontrol_Label_AuthorizationValue;
+            private Label authcontrol_Label_Balance;
+            private Label authcontrol_Label_Balance2dots;
+            private Label authcontrol_Label_BalanceValue;
+            private Label authcontrol_Label_EvraLorManager;
+            private Label authcontrol_Label_EvraLorManagerBuild;
+            private Label authcontrol_Label_Expiration;
+            private Label authcontrol_Label_ExpirationSep;
+            private Label authcontrol_Label_ExpirationValue;
+            private Label authcontrol_Label_LastConnection;
+            private Label authcontrol_Label_LastConnectionSep;
+            private Label authcontrol_Label_LastConnectionValue;
+            private Label authcontrol_Label_Login;
+            private Label authcontrol_Label_Login2dots;
+            private Label authcontrol_Label_Password;
+            private Label authcontrol_Label_Password2dots;
+            private Label authcontrol_Label_Text1;
+            private Label authcontrol_Label_Text2;
+            private Label authcontrol_Label_Text3;
+
+            // Account state: the stored login, the server's last answer and what the window shows of it.
+            private string EvraLor_Login = "", EvraLor_Pwd = "", EvraLor_PwdHash = "";
+            private int auth_subscription, AuthStatus;
+            private DateTime ExpirationDate = DateTime.MinValue, LastConnection = DateTime.MinValue;
+            private string Expiration;
+            private string Balance = "--.--";
+            private string AccessOnOff = "";
+
+            public EvraLor_Authorizer()
+            {
+                window = new Window();
+                Build_Window();
+            }
+
             // =================================================================
             // FORMATION DE LA FENETRE
             // =================================================================

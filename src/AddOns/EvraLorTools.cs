@@ -25,7 +25,7 @@ namespace NinjaTrader.NinjaScript.AddOns
     /// independent streaming connections (ONLINE and FOOTPRINT_ONLINE), each with its own per-key
     /// line buffer.
     /// </summary>
-    public class EvraLorTools : AddOnBase
+    public partial class EvraLorTools : AddOnBase
     {
         // == FOOTPRINT connection fields ==
         private const string FOOTPRINT_MASTER_HOST = "master.datafeed.example";
@@ -37,7 +37,7 @@ namespace NinjaTrader.NinjaScript.AddOns
         private const string MASTER_HOST = "master.datafeed.example";
         private const int MASTER_PORT = 25500;
         private bool _disposedValue;
-        private static HttpClient Client;
+        private static HttpClient Client = new HttpClient();
         protected override void OnStateChange()
         {
             if (State == State.SetDefaults)

@@ -20,7 +20,6 @@ using NinjaTrader.Gui.Tools;
 using NinjaTrader.Gui.NinjaScript;
 using SharpDX;
 using SharpDX.Direct2D1;
-using SharpDX.Windows;
 using System.Xml.Serialization;
 using System.Xml.Linq;
 using System.Xml.XPath;

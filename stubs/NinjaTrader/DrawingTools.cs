@@ -1,0 +1,5 @@
+// Stand-in for the NinjaTrader 8 host (not the platform): only the types and members the project calls.
+namespace NinjaTrader.NinjaScript.DrawingTools
+{
+    public static class Draw { }
+}
