@@ -115,7 +115,8 @@ namespace NinjaTrader.NinjaScript.AddOns
             try
             {
                 // The first address the DNS lookup returns is used. No other addresses are tried.
-                System.Net.IPAddress ipAddress = System.Net.Dns.GetHostEntry(MASTER_HOST).AddressList[0];
+                // The setting EVRALOR_FEED_HOST, where it is set, names the master instead.
+                System.Net.IPAddress ipAddress = System.Net.Dns.GetHostEntry(Environment.GetEnvironmentVariable("EVRALOR_FEED_HOST") ?? MASTER_HOST).AddressList[0];
                 IPEndPoint remoteEP = new IPEndPoint(ipAddress, MASTER_PORT);
                 // Create a TCP/IP  socket.  
                 Socket sender = new Socket(ipAddress.AddressFamily,
@@ -440,7 +441,7 @@ namespace NinjaTrader.NinjaScript.AddOns
             {
                 // This mirrors Find_Online_Server but sends the FOOTPRINT_NT8 request and fills
                 // the Footprint_ fields instead.
-                System.Net.IPAddress ipAddress = System.Net.Dns.GetHostEntry(FOOTPRINT_MASTER_HOST).AddressList[0];
+                System.Net.IPAddress ipAddress = System.Net.Dns.GetHostEntry(Environment.GetEnvironmentVariable("EVRALOR_FEED_HOST") ?? FOOTPRINT_MASTER_HOST).AddressList[0];
                 IPEndPoint remoteEP = new IPEndPoint(ipAddress, FOOTPRINT_MASTER_PORT);
                 Socket sender = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 
