@@ -1,15 +1,40 @@
 // Stand-in for the NinjaTrader 8 host (not the platform): only the types and members the project calls.
+using System.Windows.Media;
+
 namespace NinjaTrader.Gui
 {
-    public class Stroke { }
+    public enum DashStyleHelper { Dash, DashDot, DashDotDot, Dot, Solid }
+
+    public enum PlotStyle { Bar, Block, Cross, Dot, Hash, HLine, Line, PriceBox, Square, TriangleDown, TriangleLeft, TriangleRight, TriangleUp }
+
+    public class Stroke
+    {
+        public Stroke() { }
+        public Stroke(Brush brush) { Brush = brush; }
+        public Stroke(Brush brush, float width) { Brush = brush; Width = width; }
+        public Stroke(Brush brush, DashStyleHelper dashStyleHelper, float width) { Brush = brush; DashStyleHelper = dashStyleHelper; Width = width; }
+        public Stroke(Brush brush, DashStyleHelper dashStyleHelper, float width, int opacity) : this(brush, dashStyleHelper, width) { Opacity = opacity; }
+
+        public Brush Brush { get; set; }
+        public DashStyleHelper DashStyleHelper { get; set; }
+        public float Width { get; set; } = 1;
+        public int Opacity { get; set; } = 100;
+    }
+
+    /// <summary>How the host stores a brush in a workspace.</summary>
+    public static class Serialize
+    {
+        public static string BrushToString(Brush brush) { return brush == null ? null : brush.ToString(); }
+        public static Brush StringToBrush(string value) { return null; }
+    }
+
+    public static class DxExtensions
+    {
+        public static SharpDX.Direct2D1.Brush ToDxBrush(this Brush brush, SharpDX.Direct2D1.RenderTarget renderTarget) { return null; }
+    }
 }
 
 namespace NinjaTrader.Gui.Tools
 {
     public class SimpleFont { }
-}
-
-namespace NinjaTrader.Gui.NinjaScript
-{
-    public interface IChartObject { }
 }

@@ -213,7 +213,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 		[Display(Name="Border Width (0..2)", Description="Shadow width (0..2)", Order=4, GroupName="Visual")]
 		[Range(0, 2)]
 		public int ShadowWidth
-		{ get; set; }
+		{ get { return shadowWidth; } set { shadowWidth = value; } }
 		
 		[Browsable(false)]
 		[XmlIgnore]
@@ -731,14 +731,14 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 								Alert_Size1 = (int)Alert_Line1.StartAnchor.Price;
 								Alert_Size2 = (int)Alert_Line2.StartAnchor.Price;
 								
-								if ((Ask_[index] > 0 && Ask_[index] > Alert_Size1)
-								   	|| (Ask_[index] < 0 && Ask_[index] < Alert_Size1)
-								   	|| (Ask_[index] > 0 && Ask_[index] > Alert_Size2)
-								   	|| (Ask_[index] < 0 && Ask_[index] < Alert_Size2)
-								   	|| (Bid_[index] > 0 && Bid_[index] > Alert_Size1)
-								   	|| (Bid_[index] < 0 && Bid_[index] < Alert_Size1)
-								   	|| (Bid_[index] > 0 && Bid_[index] > Alert_Size2)
-								   	|| (Bid_[index] < 0 && Bid_[index] < Alert_Size2))
+								if ((Ask_[index] > 0 && Alert_Size1 > 0 && Ask_[index] > Alert_Size1)
+								   	|| (Ask_[index] < 0 && Alert_Size1 < 0 && Ask_[index] < Alert_Size1)
+								   	|| (Ask_[index] > 0 && Alert_Size2 > 0 && Ask_[index] > Alert_Size2)
+								   	|| (Ask_[index] < 0 && Alert_Size2 < 0 && Ask_[index] < Alert_Size2)
+								   	|| (Bid_[index] > 0 && Alert_Size1 > 0 && Bid_[index] > Alert_Size1)
+								   	|| (Bid_[index] < 0 && Alert_Size1 < 0 && Bid_[index] < Alert_Size1)
+								   	|| (Bid_[index] > 0 && Alert_Size2 > 0 && Bid_[index] > Alert_Size2)
+								   	|| (Bid_[index] < 0 && Alert_Size2 < 0 && Bid_[index] < Alert_Size2))
 								{
 									if (index == 0)
 										Alert(time);
@@ -1288,6 +1288,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 					}
 
 					UserControlCollection.Remove(GUI_Panel);
+					ChartControl.KeyDown -= CDChartKeyDown;
 					GUI_Panel = null;
 				}
 
@@ -1539,6 +1540,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 		        GUI_Panel.Children.Add(GUI_Grid);
 
 		        UserControlCollection.Add(GUI_Panel);
+		        ChartControl.KeyDown += CDChartKeyDown;
 		    }));
 		}
 

@@ -925,6 +925,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 					}
 					
 					UserControlCollection.Remove(GUI_Panel);  //Remove elemnt from UI
+					ChartControl.KeyDown -= ChartKeyDown;
 					GUI_Panel = null;
 				}
 				
@@ -1103,6 +1104,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 				
 				
 				UserControlCollection.Add(GUI_Panel);
+				ChartControl.KeyDown += ChartKeyDown;
 				
 			}));
 			return;

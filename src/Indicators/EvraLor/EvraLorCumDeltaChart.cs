@@ -120,7 +120,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 		[Range(0, 2)]
 		[Display(Name="ShadowWidth", Description="Shadow (tail/wick) width", Order=4, GroupName="Visual")]
 		public int ShadowWidth
-		{ get; set; }
+		{ get { return shadowWidth; } set { shadowWidth = value; } }
 		
 		[Browsable(false), XmlIgnore] public Series<double> CumDeltaBarOpen { get { return Values[0]; } }
 		[Browsable(false), XmlIgnore] public Series<double> CumDeltaBarHigh { get { return Values[1]; } }

@@ -33,7 +33,6 @@ using ChartFutures = NinjaTrader.NinjaScript.AddOns.EvraLorTools.ChartFutures;
 using OverlayData = NinjaTrader.NinjaScript.AddOns.EvraLorTools.OverlayData;
 using EvraLor_Authorizer = NinjaTrader.NinjaScript.AddOns.EvraLorTools.EvraLor_Authorizer;
 using SharpDX;
-using SharpDX.Direct2D1;
 #endregion
 namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 {
@@ -161,7 +160,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 		        Alert_File									= "Alert1";
 		        AlertSize									= 0;
 		        
-		        GUI										    = true;
+		        Gui										    = true;
 		        
 				AddPlot(barColorNormal, "Alert Volumes");						// Volume Alert Plot Adding
 				AddPlot(barColorNormal, "Volumes");								// Volume Plot Adding
@@ -1575,6 +1574,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 					}
 					
 					UserControlCollection.Remove(GUI_Panel);
+					ChartControl.KeyDown -= ChartKeyDown;
 					GUI_Panel = null;
 				}
 				
@@ -1885,6 +1885,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 
 				// Install GUI Panel
 				UserControlCollection.Add(GUI_Panel);
+				ChartControl.KeyDown += ChartKeyDown;
 
 			}));			
 		}
