@@ -9,7 +9,17 @@ namespace NinjaTrader.Gui.Chart
     public class ChartControl : UserControl
     {
         public float BarWidth { get; set; }
+        public ChartControlProperties Properties { get; set; } = new ChartControlProperties();
+        public DateTime FirstTimePainted { get; set; }
+        public DateTime LastTimePainted { get; set; }
         public int GetXByBarIndex(ChartBars chartBars, int barIndex) { return 0; }
+        public int GetXByTime(DateTime time) { return 0; }
+        public double GetBarPaintWidth(ChartBars chartBars) { return BarWidth; }
+    }
+
+    public class ChartControlProperties
+    {
+        public double BarDistance { get; set; }
     }
 
     public class ChartBars
@@ -17,10 +27,14 @@ namespace NinjaTrader.Gui.Chart
         public int Count { get; set; }
         public int FromIndex { get; set; }
         public int ToIndex { get; set; }
+        public int GetBarIdxByTime(ChartControl chartControl, DateTime time) { return 0; }
+        public DateTime GetTimeByBarIdx(ChartControl chartControl, int barIndex) { return DateTime.MinValue; }
     }
 
     public class ChartPanel : Panel
     {
+        public int X { get; set; }
+        public int Y { get; set; }
         public int H { get; set; }
         public int W { get; set; }
         public int PanelIndex { get; set; }
@@ -28,6 +42,8 @@ namespace NinjaTrader.Gui.Chart
 
     public class ChartScale
     {
+        public double MinValue { get; set; }
+        public double MaxValue { get; set; }
         public int GetYByValue(double value) { return 0; }
     }
 }

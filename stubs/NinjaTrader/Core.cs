@@ -7,6 +7,8 @@ namespace NinjaTrader.Core
     {
         public static string InstallDir { get; set; } = "";
         public static DateTime ToApplicationTime(DateTime time) { return time; }
+        public static SharpDX.DirectWrite.Factory DirectWriteFactory { get; set; }
+        public static SharpDX.Direct2D1.Factory D2DFactory { get; set; }
     }
 }
 

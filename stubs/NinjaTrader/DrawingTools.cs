@@ -33,6 +33,21 @@ namespace NinjaTrader.NinjaScript.DrawingTools
         public Stroke Stroke { get; set; }
     }
 
+    public class RegionHighlightX : DrawingTool
+    {
+        public ChartAnchor StartAnchor { get; set; } = new ChartAnchor();
+        public ChartAnchor EndAnchor { get; set; } = new ChartAnchor();
+        public Brush AreaBrush { get; set; }
+        public Stroke OutlineStroke { get; set; }
+        public int AreaOpacity { get; set; }
+    }
+
+    public class Text : DrawingTool
+    {
+        public string DisplayText { get; set; }
+        public ChartAnchor Anchor { get; set; } = new ChartAnchor();
+    }
+
     /// <summary>A chart's drawing objects by tag.</summary>
     public class DrawObjectCollection : IEnumerable<DrawingTool>
     {
@@ -60,6 +75,21 @@ namespace NinjaTrader.NinjaScript.DrawingTools
             var line = new HorizontalLine { Stroke = new Stroke(brush) };
             line.StartAnchor.Price = y;
             return Add(owner, tag, line);
+        }
+
+        public static Text Text(NinjaScriptBase owner, string tag, string text, int barsAgo, double y)
+        {
+            var label = new Text { DisplayText = text };
+            label.Anchor.Price = y;
+            return Add(owner, tag, label);
+        }
+
+        public static RegionHighlightX RegionHighlightX(NinjaScriptBase owner, string tag, System.DateTime startTime, System.DateTime endTime, Brush brush, Brush areaBrush, int areaOpacity)
+        {
+            var region = new RegionHighlightX { OutlineStroke = new Stroke(brush), AreaBrush = areaBrush, AreaOpacity = areaOpacity };
+            region.StartAnchor.Time = startTime;
+            region.EndAnchor.Time = endTime;
+            return Add(owner, tag, region);
         }
     }
 }

@@ -36,5 +36,11 @@ namespace NinjaTrader.Gui
 
 namespace NinjaTrader.Gui.Tools
 {
-    public class SimpleFont { }
+    public class SimpleFont
+    {
+        public FontFamily Family { get; set; }
+        public double Size { get; set; } = 12;
+        public Typeface Typeface { get { return new Typeface(Family, System.Windows.FontStyles.Normal, System.Windows.FontWeights.Normal, System.Windows.FontStretches.Normal); } }
+        public SharpDX.DirectWrite.TextFormat ToDirectWriteTextFormat() { return null; }
+    }
 }

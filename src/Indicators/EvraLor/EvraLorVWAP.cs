@@ -739,7 +739,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 				{
 					LastPlay = (DateTime)PlayAlert[key];
 				}
-				if ((DateTime.Now - LastPlay).Seconds <= 10)  
+				if ((DateTime.Now - LastPlay).TotalSeconds <= 10)  
 				{
 					return;
 				}

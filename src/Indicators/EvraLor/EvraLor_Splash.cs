@@ -502,7 +502,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 						// the previous tick and carry the same side; in price mode the price must
 						// also match, while in time mode any price joins. Raw mode never joins, so
 						// every tick closes the previous record.
-						if ( ((e.Time - prevtime).Seconds<60) && prev_tick_type==tick_type && ( (TickMode != EvraLor_Splash_AggregateTicks.Raw_Ticks) && (TickMode == EvraLor_Splash_AggregateTicks.Aggregate_by_Price && prev_price==last_price) || TickMode == EvraLor_Splash_AggregateTicks.Aggregate_by_Time ) ) {
+						if ( ((e.Time - prevtime).TotalSeconds<60) && prev_tick_type==tick_type && ( (TickMode != EvraLor_Splash_AggregateTicks.Raw_Ticks) && (TickMode == EvraLor_Splash_AggregateTicks.Aggregate_by_Price && prev_price==last_price) || TickMode == EvraLor_Splash_AggregateTicks.Aggregate_by_Time ) ) {
 							aggregate_volume += lastvolume;
 							ticknumber++;
 						} else {
@@ -926,7 +926,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 				if (PlayAlert.Contains(key)) {
 					lastAlertPlayed = (DateTime)PlayAlert[key];
 				}
-				if ((DateTime.Now-lastAlertPlayed).Seconds > 10)
+				if ((DateTime.Now-lastAlertPlayed).TotalSeconds > 10)
 				{
 						PlayAlert[key] = DateTime.Now;
 						AlertTrigger[key] = (int)AlertTrigger[key] + 1;
