@@ -1,6 +1,8 @@
 // Stand-in for the NinjaTrader 8 host (not the platform): only the types and members the project calls.
 using System;
+using System.Collections.Generic;
 using System.Windows.Controls;
+using NinjaTrader.Gui.NinjaScript;
 
 namespace NinjaTrader.Gui.Chart
 {
@@ -12,6 +14,7 @@ namespace NinjaTrader.Gui.Chart
         public ChartControlProperties Properties { get; set; } = new ChartControlProperties();
         public DateTime FirstTimePainted { get; set; }
         public DateTime LastTimePainted { get; set; }
+        public List<IndicatorRenderBase> Indicators { get; } = new List<IndicatorRenderBase>();
         public int GetXByBarIndex(ChartBars chartBars, int barIndex) { return 0; }
         public int GetXByTime(DateTime time) { return 0; }
         public double GetBarPaintWidth(ChartBars chartBars) { return BarWidth; }
@@ -19,7 +22,7 @@ namespace NinjaTrader.Gui.Chart
 
     public class ChartControlProperties
     {
-        public double BarDistance { get; set; }
+        public float BarDistance { get; set; }
     }
 
     public class ChartBars

@@ -19,6 +19,7 @@ namespace NinjaTrader.Gui
         public DashStyleHelper DashStyleHelper { get; set; }
         public float Width { get; set; } = 1;
         public int Opacity { get; set; } = 100;
+        public SharpDX.Direct2D1.StrokeStyle StrokeStyle { get; set; }
     }
 
     /// <summary>How the host stores a brush in a workspace.</summary>

@@ -492,7 +492,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                             }
                             // search for end_bar
                             int end_bar = ChartBars.GetBarIdxByTime(chartControl, EndTime);
-                            while( (end_bar < start_bar) && ( EndTime > ChartBars.GetTimeByBarIdx(chartControl, end_bar)))
+                            while( (end_bar > start_bar) && ( EndTime < ChartBars.GetTimeByBarIdx(chartControl, end_bar)))
                             {
                                 end_bar--;
                             }
@@ -1402,8 +1402,8 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                                     {
                                         try
                                         {
-                                            string Panel_Coordinates = ((NinjaTrader.NinjaScript.DrawingTools.Text)DrawObjects[value.Tag]).DisplayText;
-                                            var fields = Panel_Coordinates.Split(';');
+                                            string Other_Coordinates = ((NinjaTrader.NinjaScript.DrawingTools.Text)DrawObjects[value.Tag]).DisplayText;
+                                            var fields = Other_Coordinates.Split(';');
                                             if (fields.Length >= 4)
                                             {
 
@@ -1687,7 +1687,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
             {
                 try
                 {
-                    int amount = System.Convert.ToInt32(Period_Amount.Items.GetItemAt(4).ToString());
+                    int amount = System.Convert.ToInt32(Period_Amount.Items.GetItemAt(3).ToString());
                     Days = amount;
                 }
                 catch

@@ -423,8 +423,9 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 			string[] ch_numbers = ch_tick.Split(new Char[] { '.', ',' });
 			int ch_digits_count = (ch_numbers[0] != ch_tick ? ch_numbers[1].Length : 0);
 			
-			string[] cd_numbers = ch_tick.Split(new Char[] { '.', ',' });
-			int cd_digits_count = (cd_numbers[0] != ch_tick ? cd_numbers[1].Length : 0);
+			string cd_tick = EvraLor_TickSize.ToString();
+			string[] cd_numbers = cd_tick.Split(new Char[] { '.', ',' });
+			int cd_digits_count = (cd_numbers[0] != cd_tick ? cd_numbers[1].Length : 0);
 
 			if (!ReverseChart) {
 				if (cd_digits_count == ch_digits_count || (cd_digits_count >= 4 && cd_digits_count == (ch_digits_count-1))) { if (EvraLor_TickSize > ChartTickSize) { ChartTickSize = EvraLor_TickSize; } } 
