@@ -651,4 +651,13 @@ namespace NinjaTrader.NinjaScript.AddOns
             }
         }
     }
+
+    /// <summary>
+    /// The two parsers above in the extension form some callers use: "1,5".ToDouble().
+    /// </summary>
+    public static class EvraLorToolsExtensions
+    {
+        public static double ToDouble(this string s) { return EvraLorTools.ToDouble(s); }
+        public static decimal ToDecimal(this string s) { return EvraLorTools.ToDecimal(s); }
+    }
 }

@@ -18,7 +18,7 @@ using NinjaTrader.Gui.Chart;
 using NinjaTrader.Gui.Tools;
 using NinjaTrader.NinjaScript;
 using NinjaTrader.NinjaScript.AddOns;
-using NinjaTrader.NinjaScript.AddOns.EvraLorTools;
+using static NinjaTrader.NinjaScript.AddOns.EvraLorTools;
 using NinjaTrader.NinjaScript.DrawingTools;
 using DrawingBrush = System.Windows.Media.Brush;
 using DrawingColor = System.Windows.Media.Color;

@@ -199,7 +199,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
             GUI_Panel.Margin = new System.Windows.Thickness(x, y, 0, 0);
 
             // update coords
-            string panelcoords = x.ToString() + ";" + y.ToString() + ";" + GUI_Panel.ActualWidth.ToString() + ";" + (this.panel_height + advanced_height).ToString();
+            string panelcoords = x.ToString() + ";" + y.ToString() + ";" + GUI_Panel.ActualWidth.ToString() + ";" + (panel_height + advanced_height).ToString();
 
             // save id
             try

@@ -358,7 +358,7 @@ private void UpdateArrowUpIcon() {
 				// It goes negative once GUICloseTime has passed.
 				int time = GUICloseTime.Subtract(DateTime.Now).Seconds;
 				
-				Close_In_Time = new System.Windows.Controls.Label() { HorizontalAlignment= System.Windows.HorizontalAlignment.Left, VerticalAlignment= System.Windows.VerticalAlignment.Top, FontSize= 12, Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(34, 34, 34)), Margin= new Thickness((220 + alert_panel_width) , 0, 0, 0)};
+				Close_In_Time = new System.Windows.Controls.Label() { HorizontalAlignment= System.Windows.HorizontalAlignment.Left, VerticalAlignment= System.Windows.VerticalAlignment.Top, FontSize= 12, Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(34, 34, 34)), Margin= new Thickness((220 + alert_panel_width) , 0, 0, 0)};
 				Close_In_Time.FontFamily= new System.Windows.Media.FontFamily("Calibri, Arial");
 				Close_In_Time.Content=  "Cancel in "+time.ToString()+"...";
 					

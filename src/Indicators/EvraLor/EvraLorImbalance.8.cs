@@ -1,7 +1,7 @@
 namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 {
 	#region Using declarations
-	using NinjaTrader.NinjaScript.AddOns.EvraLorTools;
+	using static NinjaTrader.NinjaScript.AddOns.EvraLorTools;
 	using NinjaTrader.Gui;
 	using System;
 	using System.Windows.Media;

@@ -614,7 +614,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 					{						
 						// The entry for this period and price is removed first, so it is only
 						// rebuilt if it still meets the threshold.
-						OnlineImbalance.Remove(GlobalClusterTime + ";" + myprice.ToString());						
+						(OnlineImbalance[globaltime] as Hashtable)?.Remove(myprice);						
 						
 						if(myimb == 1 || myimb == 3) //ask bid
 						{
@@ -629,10 +629,10 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 								{
 									strrecord = GlobalClusterTime + ";" + myprice.ToString() + ";" + prevdelta.ToString() + ";" + mybid.ToString() + ";" + mycurrent_high.ToString() + ";" + mycurrent_low.ToString();
 									
-									if(!OnlineImbalance.ContainsKey(GlobalClusterTime + ";" + myprice.ToString()))
-										OnlineImbalance[GlobalClusterTime + ";" + myprice.ToString()] = new Hashtable();
+									if(!OnlineImbalance.ContainsKey(globaltime))
+										OnlineImbalance[globaltime] = new Hashtable();
 									
-									(OnlineImbalance[GlobalClusterTime + ";" + myprice.ToString()] as Hashtable)[myprice] = strrecord;
+									(OnlineImbalance[globaltime] as Hashtable)[myprice] = strrecord;
 									
 									SortedImbalance[globaltime] = true;
 								}
@@ -651,10 +651,10 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 								{
 									strrecord = GlobalClusterTime + ";" + myprice.ToString() + ";" + prevdelta.ToString() + ";" + mybid.ToString() + ";" + mycurrent_high.ToString() + ";" + mycurrent_low.ToString();
 									
-									if(!OnlineImbalance.ContainsKey(GlobalClusterTime + ";" + myprice.ToString()))
-										OnlineImbalance[GlobalClusterTime + ";" + myprice.ToString()] = new Hashtable();
+									if(!OnlineImbalance.ContainsKey(globaltime))
+										OnlineImbalance[globaltime] = new Hashtable();
 									
-									(OnlineImbalance[GlobalClusterTime + ";" + myprice.ToString()] as Hashtable)[myprice] = strrecord;
+									(OnlineImbalance[globaltime] as Hashtable)[myprice] = strrecord;
 									
 									SortedImbalance[globaltime] = true;
 								}
@@ -671,10 +671,10 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 								{
 									strrecord = GlobalClusterTime + ";" + myprice.ToString() + ";" + prevdelta.ToString() + ";" + mybid.ToString() + ";" + mycurrent_high.ToString() + ";" + mycurrent_low.ToString();
 									
-									if(!OnlineImbalance.ContainsKey(GlobalClusterTime + ";" + myprice.ToString()))
-										OnlineImbalance[GlobalClusterTime + ";" + myprice.ToString()] = new Hashtable();
+									if(!OnlineImbalance.ContainsKey(globaltime))
+										OnlineImbalance[globaltime] = new Hashtable();
 									
-									(OnlineImbalance[GlobalClusterTime + ";" + myprice.ToString()] as Hashtable)[myprice] = strrecord;
+									(OnlineImbalance[globaltime] as Hashtable)[myprice] = strrecord;
 									
 									SortedImbalance[globaltime] = true;
 								}
@@ -696,7 +696,8 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 				
 				if(OnlineImbalance.ContainsKey(Time))
 				{					
-					foreach(DictionaryEntry  item in OnlineImbalance[Time] as Hashtable)
+					// A copy is walked, so finished levels can leave the table inside the loop.
+					foreach(DictionaryEntry  item in new Hashtable(OnlineImbalance[Time] as Hashtable))
 					{
 						// first is true only for the first line drawn in each pass.
 						ProcessImbalanceLine(item.Value.ToString(), first, false);
