@@ -21,6 +21,13 @@ namespace NinjaTrader.Data
         public double GetLow(int index) { return 0; }
     }
 
+    public class SessionIterator
+    {
+        public SessionIterator(Bars bars) { }
+        public DateTime GetTradingDayBeginLocal(DateTime time) { return time.Date; }
+        public DateTime GetTradingDayEndLocal(DateTime time) { return time.Date.AddDays(1); }
+    }
+
     public enum MarketDataType { Ask, Bid, Last, DailyHigh, DailyLow, DailyVolume, LastClose, Opening, OpenInterest, Settlement, Unknown }
 
     public class MarketDataEventArgs : EventArgs

@@ -415,8 +415,9 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 			if(chtoadd != "0" && chtoadd != "1" && chtoadd != "2" && chtoadd != "3" && chtoadd != "4" && chtoadd != "5" && chtoadd != "6" && chtoadd != "7" && chtoadd != "8" && chtoadd != "9" && chtoadd != ".")
 				chtoadd = "";
 			
-			// A full box accepts no more characters, but a selection is still removed.
-			if(sendertextbox.MaxLength <= sendertextbox.Text.Length)
+			// A full box accepts no more characters, but a selection is still removed. A
+			// MaxLength of 0 sets no limit.
+			if(sendertextbox.MaxLength > 0 && sendertextbox.MaxLength <= sendertextbox.Text.Length)
 				chtoadd = "";
 			
 			if(sendertextbox.SelectionLength == 0)

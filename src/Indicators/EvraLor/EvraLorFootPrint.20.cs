@@ -17,7 +17,7 @@ using NinjaTrader.Gui.Chart;
 using NinjaTrader.Gui;
 using NinjaTrader.Gui.NinjaScript;
 using NinjaTrader.NinjaScript.AddOns;
-using NinjaTrader.NinjaScript.AddOns.EvraLorTools;
+using static NinjaTrader.NinjaScript.AddOns.EvraLorTools;
 using NinjaTrader.NinjaScript.Indicators;
 using NinjaTrader.NinjaScript.Indicators.EvraLor;
 using NinjaTrader.NinjaScript.DrawingTools;

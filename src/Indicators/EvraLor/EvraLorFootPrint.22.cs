@@ -10,8 +10,7 @@ using NinjaTrader.Cbi;
 using NinjaTrader.Data;
 using NinjaTrader.Gui;
 using NinjaTrader.Gui.NinjaScript;
-using NinjaTrader.NinjaScript.AddOns.EvraLorTools;
-using NinjaTrader.NinjaScript.AddOns.EvraLor_Data;
+using static NinjaTrader.NinjaScript.AddOns.EvraLorTools;
 
 using Point = System.Windows.Point;
 using System.Collections.Generic;

@@ -34,13 +34,13 @@ using Point = System.Windows.Point;
 using Rectangle = SharpDX.Mathematics.Interop.RawRectangle;
 using RectangleF = SharpDX.Mathematics.Interop.RawRectangleF;
 using ChartAlignment = NinjaTrader.Gui.Chart.ChartAlignment;
-using NinjaTrader.NinjaScript.Indicators.Footprint_Types;
+using Footprint_Types;
 
 #endregion
 
 namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 {
-    public class EvraLorFootPrint : Indicator
+    public partial class EvraLorFootPrint : Indicator
         {
 
             /// <summary>
@@ -610,30 +610,6 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
             public uint BorderColor;
         }
 
-            /// <summary>
-            /// Workspace is written by every Save method above, so it must be created before any of
-            /// them runs, or the assignment throws a NullReferenceException.
-            /// </summary>
-            private Workspace_class Workspace;
-            /// <summary>
-            /// VD_ fields feed the panel Load methods. Each "Background" has a matching
-            /// "MaxBackground", and both are set in the picker through separate methods.
-            /// </summary>
-            private uint VD_Volume_Background, VD_CumDelta_Background, VD_MinDelta_Background, VD_MaxDelta_Background, VD_DeltaV_Background;
-            private uint VD_Volume_MaxBackground, VD_CumDelta_MaxBackground, VD_MinDelta_MaxBackground, VD_MaxDelta_MaxBackground, VD_DeltaV_MaxBackground;
-            private uint VD_DeltaPos_Background, VD_DeltaPos_MaxBackground, VD_DeltaNeg_Background, VD_DeltaNeg_MaxBackground;
-            private uint VD_Panel_Volume_FontColor;
-            private uint VD_Panel_Delta_Positive_FontColor;
-            private uint VD_Panel_Delta_Negative_FontColor;
-            private uint VD_Separator;
-
-            private uint UnfinishedAuction_Color_Ask, UnfinishedAuction_Color_Bid, VolumeProfileBGColor,DeltaABProfileBGColor, ImbalanceAskBg, ImbalanceBidBg, Imbalance_Highlight_OnPOC_Color,Alternative_Imbalance_Color_ASK, Alternative_Imbalance_Color_BID, Alternative_Imbalance_Highlight_OnPOC_Color;
-            private uint COT_Color, COT_Border, CellGridColor, CellProfileStrokeColor, ValVahColor, CellMProfileOutColor, CellMProfileInColor, CandleBorderColor;
-            /// <summary>
-            /// Selected is the one shared picker model that every Load fills and every Save reads,
-            /// so only one colour is being edited at a time.
-            /// </summary>
-            private RGB Selected;
 
              /// <summary>
              /// Sequential layout keeps X then Y as two 32-bit ints, the same shape as a native

@@ -9,6 +9,7 @@ using SharpDX.DirectWrite;
 using TextAlignment = SharpDX.DirectWrite.TextAlignment;
 using DashStyle = SharpDX.Direct2D1.DashStyle;
 using CapStyle = SharpDX.Direct2D1.CapStyle;
+using Footprint_Types;
 #endregion
 
 #pragma warning disable 0618
@@ -1810,7 +1811,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                             // Panels above the candle are stacked upward, so the list is reversed
                             // to keep the first item next to the candle. Bottom panels are
                             // reversed for the same reason.
-                            foreach (var summary_indicator_above in Summary_Indicators_AboveCandle.Reverse())
+                            foreach (var summary_indicator_above in Enumerable.Reverse(Summary_Indicators_AboveCandle))
                             {
                                 if (summary_indicator_above == Footprint_Types.FootPrint_Summary_Indicator.Volume)
                                 {
@@ -1998,7 +1999,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                                 Display_Summary_Panel(summary_indicator_top.Name(), _min_ask, _max_ask, _ask_s, _colorfill, _colorfillmax, x1, summary_top_relation_y, x2 - x1, max_height_summary_cell, _colorborder, cell_background_color_NT73, cell_font_color_NT73, cell_stroke_NT73, font_IndicatorContent, font_summary, summary_label_size, Legend_TopBottom);
                                 summary_top_relation_y += max_height_summary_cell;
                             }
-                            foreach (var summary_indicator_bottom in Summary_Indicators_Bottom.Reverse())
+                            foreach (var summary_indicator_bottom in Enumerable.Reverse(Summary_Indicators_Bottom))
                             {
                                 if (summary_indicator_bottom == Footprint_Types.FootPrint_Summary_Indicator.Volume)
                                 {

@@ -29,7 +29,7 @@ using NinjaTrader.Gui.Chart;
 using System.Net.Http.Headers;
 
 using System.Windows.Forms;
-using NinjaTrader.NinjaScript.AddOns.EvraLorTools;
+using static NinjaTrader.NinjaScript.AddOns.EvraLorTools;
 
 #endregion
 

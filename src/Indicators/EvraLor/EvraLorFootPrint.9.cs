@@ -22,7 +22,7 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using NinjaTrader.Gui.Chart;
 using NinjaTrader.NinjaScript.DrawingTools;
-using SharpDX.Direct2D1;
+using EvraLor_Helper;
 using SharpDX;
 using NinjaTrader.NinjaScript.AddOns;
 using System.IO.Ports;

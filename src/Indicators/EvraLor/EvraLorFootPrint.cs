@@ -8,8 +8,7 @@
     using System.Windows.Shapes;
     using System.Windows; 
     using NinjaTrader.Gui.Tools;
-    using NinjaTrader.NinjaScript.AddOns.EvraLorTools;
-    using NinjaTrader.NinjaScript.Indicators.EvraLor.ChartTypes;
+    using static NinjaTrader.NinjaScript.AddOns.EvraLorTools;
 	using System.Runtime.InteropServices;
     using NinjaTrader.Cbi; 
 	using NinjaTrader.Gui;
@@ -198,17 +197,6 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 		/// integer screen pixels returned by GetCursorPos.
 		/// </summary>
 		Point GUI_Clicked_Coords;
-		
-		/// <summary>
-		/// POINT mirrors the native point struct that GetCursorPos fills: two 32-bit ints, X then
-		/// Y, in sequential layout by default. Adding, removing or reordering fields breaks the
-		/// marshalling, so it must stay exactly two ints in this order.
-		/// </summary>
-		struct POINT
-		{
-			public int X;
-			public int Y;
-		}
 		
 		/// <summary>
 		/// Both imports are declared with SetLastError, so after a failed call the Win32 error code

@@ -21,7 +21,6 @@ using NinjaTrader.Gui.SuperDom;
 using NinjaTrader.NinjaScript.Indicators;
 using NinjaTrader.NinjaScript.SuperDomColumns;
 using NinjaTrader.NinjaScript.AddOns;
-using NinjaTrader.NinjaScript.AddOns.DrawingTools;
 using SharpDX.Direct2D1;
 using SharpDX.DirectWrite;
 using System.Net.Http;

@@ -14,7 +14,6 @@ using NinjaTrader.Core.FloatingPoint;
 using NinjaTrader.Gui;
 using NinjaTrader.NinjaScript;
 using NinjaTrader.NinjaScript.DrawingTools;
-using SharpDX.Direct2D1;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
