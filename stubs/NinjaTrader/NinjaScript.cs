@@ -35,8 +35,6 @@ namespace NinjaTrader.NinjaScript
         public T GetValueAt(int index) { return this[index]; }
 
         public void Reset(int barsAgo) { values.Remove(barsAgo); }
-
-        public void Reset() { values.Clear(); }
     }
 
     public abstract class NinjaScriptBase

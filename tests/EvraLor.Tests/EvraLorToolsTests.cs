@@ -1,4 +1,5 @@
 using System;
+using NinjaTrader.NinjaScript;
 using NinjaTrader.NinjaScript.AddOns;
 using Xunit;
 
@@ -6,6 +7,14 @@ namespace EvraLor.Tests
 {
     public class EvraLorToolsTests
     {
+        [Fact]
+        public void The_add_on_names_itself_when_the_host_sets_its_defaults()
+        {
+            var tools = new EvraLorTools();
+            tools.SetState(State.SetDefaults);
+            Assert.Equal("EvraLor Library", tools.Name);
+        }
+
         [Theory]
         [InlineData("1,5")]
         [InlineData("1.5")]
