@@ -114,55 +114,22 @@ namespace NinjaTrader.NinjaScript.AddOns
         }
 
         // Blank placeholders (transparent PNG) of the size each name gives, for art the first commit lacks.
-        public static string IconRefresh24()
-        {
-            return "iVBORw0KGgoAAAANSUhEUgAAABgAAAAYCAYAAADgdz34AAAAGElEQVR42u3BAQ0AAADCoPdP7ewBFAAANwkYAAEY02pdAAAAAElFTkSuQmCC";
-        }
+        private const string Blank_16x16 = "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAYAAAAf8/9hAAAAEklEQVR42mNgGAWjYBSMAggAAAQQAAGvRYgsAAAAAElFTkSuQmCC";
+        private const string Blank_24x24 = "iVBORw0KGgoAAAANSUhEUgAAABgAAAAYCAYAAADgdz34AAAAGElEQVR42u3BAQ0AAADCoPdP7ewBFAAANwkYAAEY02pdAAAAAElFTkSuQmCC";
+        private const string Blank_70x50 = "iVBORw0KGgoAAAANSUhEUgAAAEYAAAAyCAYAAADhna1TAAAAJElEQVR42u3BMQEAAADCoPVPbQwfoAAAAAAAAAAAAAAAAADgYTbiAAFanf4RAAAAAElFTkSuQmCC";
+        private const string Blank_120x100 = "iVBORw0KGgoAAAANSUhEUgAAAHgAAABkCAYAAABNcPQyAAAARUlEQVR42u3BMQEAAADCoPVPbQsvoAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAADga7vkAAHV7BHiAAAAAElFTkSuQmCC";
 
-        public static string IconAlert24()
-        {
-            return "iVBORw0KGgoAAAANSUhEUgAAABgAAAAYCAYAAADgdz34AAAAGElEQVR42u3BAQ0AAADCoPdP7ewBFAAANwkYAAEY02pdAAAAAElFTkSuQmCC";
-        }
-
-        public static string IconNoAlert24()
-        {
-            return "iVBORw0KGgoAAAANSUhEUgAAABgAAAAYCAYAAADgdz34AAAAGElEQVR42u3BAQ0AAADCoPdP7ewBFAAANwkYAAEY02pdAAAAAElFTkSuQmCC";
-        }
-
-        public static string ArrowDown16()
-        {
-            return "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAYAAAAf8/9hAAAAEklEQVR42mNgGAWjYBSMAggAAAQQAAGvRYgsAAAAAElFTkSuQmCC";
-        }
-
-        public static string ArrowDownDisabled16()
-        {
-            return "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAYAAAAf8/9hAAAAEklEQVR42mNgGAWjYBSMAggAAAQQAAGvRYgsAAAAAElFTkSuQmCC";
-        }
-
-        public static string ArrowUp16()
-        {
-            return "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAYAAAAf8/9hAAAAEklEQVR42mNgGAWjYBSMAggAAAQQAAGvRYgsAAAAAElFTkSuQmCC";
-        }
-
-        public static string Undo16()
-        {
-            return "iVBORw0KGgoAAAANSUhEUgAAABAAAAAQCAYAAAAf8/9hAAAAEklEQVR42mNgGAWjYBSMAggAAAQQAAGvRYgsAAAAAElFTkSuQmCC";
-        }
-
-        public static string Bell50x70_frame1()
-        {
-            return "iVBORw0KGgoAAAANSUhEUgAAAEYAAAAyCAYAAADhna1TAAAAJElEQVR42u3BMQEAAADCoPVPbQwfoAAAAAAAAAAAAAAAAADgYTbiAAFanf4RAAAAAElFTkSuQmCC";
-        }
-
-        public static string Bell50x70_frame2()
-        {
-            return "iVBORw0KGgoAAAANSUhEUgAAAEYAAAAyCAYAAADhna1TAAAAJElEQVR42u3BMQEAAADCoPVPbQwfoAAAAAAAAAAAAAAAAADgYTbiAAFanf4RAAAAAElFTkSuQmCC";
-        }
+        public static string IconRefresh24() { return Blank_24x24; }
+        public static string IconAlert24() { return Blank_24x24; }
+        public static string IconNoAlert24() { return Blank_24x24; }
+        public static string ArrowDown16() { return Blank_16x16; }
+        public static string ArrowDownDisabled16() { return Blank_16x16; }
+        public static string ArrowUp16() { return Blank_16x16; }
+        public static string Undo16() { return Blank_16x16; }
+        public static string Bell50x70_frame1() { return Blank_70x50; }
+        public static string Bell50x70_frame2() { return Blank_70x50; }
 
         // The account window's logo, shown at 120 x 100.
-        public static string EvraLor_Logo_Image()
-        {
-            return "iVBORw0KGgoAAAANSUhEUgAAAHgAAABkCAYAAABNcPQyAAAARUlEQVR42u3BMQEAAADCoPVPbQsvoAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAADga7vkAAHV7BHiAAAAAElFTkSuQmCC";
-        }
+        public static string EvraLor_Logo_Image() { return Blank_120x100; }
     }
 }
