@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using System.ComponentModel;
@@ -185,6 +186,7 @@ namespace NinjaTrader.NinjaScript.AddOns
         /// </summary>
         private static object SocketData = new object();
         private static object LoadOnlineData = new object();
+        private static string Online_Partial = "";
         public static async Task Subscribe(string evralor_client, string EvraLor_Instrument)
         {
             if ((EvraLor_Instrument == "") || (evralor_client == ""))
@@ -300,9 +302,12 @@ namespace NinjaTrader.NinjaScript.AddOns
                 try
                 {
                     // One read takes at most 65000 bytes. A line cut at the end of one read is
-                    // split in two, and each piece is buffered as a separate line.
+                    // held back and completed by the next read.
                     Int32 bytesread = ONLINE.Receive(bytes, 65000, SocketFlags.None);
-                    dataread = Encoding.ASCII.GetString(bytes, 0, bytesread);
+                    dataread = Online_Partial + Encoding.ASCII.GetString(bytes, 0, bytesread);
+                    int lastnl = dataread.LastIndexOf('\n');
+                    Online_Partial = dataread.Substring(lastnl + 1);
+                    dataread = dataread.Substring(0, lastnl + 1);
                 }
                 catch
                 {
@@ -349,12 +354,13 @@ namespace NinjaTrader.NinjaScript.AddOns
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void Online_Server_Connect()
         {
             // A port of 0 means discovery has not run yet. Every path through Find_Online_Server
             // either leaves the port at 0 or sets it to a nonzero value, such as a discovered port
-            // or 25901. Once the port is nonzero, discovery is never repeated.
-            if (Online_Port == 0)
+            // or 25901. Discovery is repeated while no server address is known.
+            if (Online_Port == 0 || Online_Server == "")
             {
                 Find_Online_Server();
             }
@@ -376,6 +382,7 @@ namespace NinjaTrader.NinjaScript.AddOns
                 IPAddress ipAddress = IPAddress.Parse(Online_Server);
                 IPEndPoint remoteEP = new IPEndPoint(ipAddress, Online_Port);
                 ONLINE = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                Online_Partial = "";
                 ONLINE.Connect(remoteEP);
                 // Blocking is turned off only after Connect succeeds. GetOnlineStream checks
                 // Available before calling Receive, so a chart thread is not held waiting for
@@ -517,11 +524,12 @@ namespace NinjaTrader.NinjaScript.AddOns
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void Footprint_Online_Server_Connect()
         {
-            // A port of 0 means footprint discovery has not run yet. Once the port is nonzero,
-            // discovery is not repeated.
-            if (Footprint_Online_Port == 0)
+            // A port of 0 means footprint discovery has not run yet. Discovery is also repeated
+            // while no server address is known.
+            if (Footprint_Online_Port == 0 || Footprint_Online_Server == "")
                 Find_Footprint_Online_Server();
 
             try
@@ -538,6 +546,7 @@ namespace NinjaTrader.NinjaScript.AddOns
                 IPAddress ipAddress = IPAddress.Parse(Footprint_Online_Server);
                 IPEndPoint remoteEP = new IPEndPoint(ipAddress, Footprint_Online_Port);
                 FOOTPRINT_ONLINE = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                Footprint_Partial = "";
                 FOOTPRINT_ONLINE.Connect(remoteEP);
                 // Blocking is turned off after connecting, and GetFootprintOnlineStream checks
                 // Available before calling Receive.
@@ -600,6 +609,7 @@ namespace NinjaTrader.NinjaScript.AddOns
         /// </summary>
         private static object Footprint_SocketData = new object();
         private static object FootprintLoadOnlineData = new object();
+        private static string Footprint_Partial = "";
 
         private static async void GetFootprintOnlineStream()
         {
@@ -613,7 +623,10 @@ namespace NinjaTrader.NinjaScript.AddOns
                 try
                 {
                     Int32 bytesread = FOOTPRINT_ONLINE.Receive(bytes, 65000, SocketFlags.None);
-                    dataread = Encoding.ASCII.GetString(bytes, 0, bytesread);
+                    dataread = Footprint_Partial + Encoding.ASCII.GetString(bytes, 0, bytesread);
+                    int lastnl = dataread.LastIndexOf('\n');
+                    Footprint_Partial = dataread.Substring(lastnl + 1);
+                    dataread = dataread.Substring(0, lastnl + 1);
                 }
                 catch { }
             }

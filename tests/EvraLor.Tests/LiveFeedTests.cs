@@ -20,6 +20,10 @@ namespace EvraLor.Tests
         public FeedFixture()
         {
             Environment.SetEnvironmentVariable("EVRALOR_FEED_HOST", "127.0.0.1");
+            // A chart that subscribes before the feed is up: the first lookup fails, and the add-on
+            // has to look again once the feed answers, or every test here gets nothing.
+            EvraLorTools.Subscribe("TSTA0000", "ES").Wait();
+            EvraLorTools.Footprint_Subscribe("TSTF0000", "ES").Wait();
             string path = Path.GetTempFileName();
             File.WriteAllLines(path, new[]
             {
