@@ -473,7 +473,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 									// The live previous-minute delta replaces the server's
 									// last-known delta for this bar: e.g. stored 500, last known
 									// 120, prev minute 150 gives 500 - 120 + 150 = 530.
-									delta 				= DeltaData[opentime] - lastknowndelta + prev_min_delta;
+									delta 				= delta - lastknowndelta + prev_min_delta;
 									if (DeltaPositive[bar] != 0 || delta >= 0) {
 										DeltaPositive[bar] 	= delta >= 0 ? delta : 0;
 									}
@@ -499,7 +499,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 									// When the server's last minute is the live current minute,
 									// the live delta replaces it: e.g. stored 300, last known 40,
 									// current 90 gives 350.
-									delta 					= DeltaData[opentime] - lastknowndelta + current_min_delta;
+									delta 					= delta - lastknowndelta + current_min_delta;
 									if (DeltaPositive[bar] != 0 || delta >= 0) {
 										DeltaPositive[bar] 	= delta >= 0 ? delta : 0;
 									}
