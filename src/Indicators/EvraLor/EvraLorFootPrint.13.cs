@@ -281,7 +281,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
             // The gradient is split in two halves. The left half encodes brightness at full
             // saturation and the right half encodes saturation at full brightness. This test picks
             // the half the colour belongs to.
-            if ((V1 < S1) && S1 < 1.0)
+            if ((S1 < V1) && S1 < 1.0)
             {
                 // Left half: on a 180-pixel gradient, a value of 0.5 lands at X = 45.
                 X = S1 * RGBGradient.Width / 2.0;
