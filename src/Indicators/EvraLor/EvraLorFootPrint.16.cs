@@ -526,7 +526,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                 try
                 {
                     GUI_Summary_Canvas.Children.Remove(GUI_Summary_Top_Legend_Row[i]);
-                    GUI_Summary_Top_Legend_Row[i].Clear();
+                    GUI_Summary_Top_Legend_Row[i].Items.Clear();
                     GUI_Summary_Canvas.Children.Remove(GUI_Summary_Top_LegendList_Row[i]);
                 }
                 catch
@@ -538,7 +538,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                 try
                 {
                     GUI_Summary_Canvas.Children.Remove(GUI_Summary_Bottom_Legend_Row[i]);
-                    GUI_Summary_Bottom_Legend_Row[i].Clear();
+                    GUI_Summary_Bottom_Legend_Row[i].Items.Clear();
                     GUI_Summary_Canvas.Children.Remove(GUI_Summary_Bottom_LegendList_Row[i]);
                 }
                 catch
@@ -550,7 +550,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                 try
                 {
                     GUI_Summary_Canvas.Children.Remove(GUI_Summary_AboveCandle_Legend_Row[i]);
-                    GUI_Summary_AboveCandle_Legend_Row[i].Clear();
+                    GUI_Summary_AboveCandle_Legend_Row[i].Items.Clear();
                     GUI_Summary_Canvas.Children.Remove(GUI_Summary_AboveCandle_LegendList_Row[i]);
                 }
                 catch
@@ -562,7 +562,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                 try
                 {
                     GUI_Summary_Canvas.Children.Remove(GUI_Summary_BelowCandle_Legend_Row[i]);
-                    GUI_Summary_BelowCandle_Legend_Row[i].Clear();
+                    GUI_Summary_BelowCandle_Legend_Row[i].Items.Clear();
                     GUI_Summary_Canvas.Children.Remove(GUI_Summary_BelowCandle_LegendList_Row[i]);
                 }
                 catch
