@@ -250,7 +250,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 				int current_tab = -1;
 				// The loop records two indices: the first indicator of this exact type, and the
 				// position of this instance.
-				for (int idx = 0; idx < ChartControl.Indicators.Count; idx ++) 
+				for (int idx = 0; ChartControl != null && idx < ChartControl.Indicators.Count; idx ++) 
 				{
 					if(this.GetType() == ChartControl.Indicators[idx].GetType() && this_tab == -1)
 					{this_tab = idx;}
