@@ -516,7 +516,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 
             public override string ToString()
             {
-                return string.Format(name);
+                return name ?? string.Empty;
             }
         }
 
