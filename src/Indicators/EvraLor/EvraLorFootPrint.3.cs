@@ -720,8 +720,8 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                     if (native_candle_position == Footprint_Types.candle_position.Native || native_candle_position == Footprint_Types.candle_position.No_Candle_But_Space)
                     {
                         // When every cell is under 4 px wide, the footprint is abandoned for this
-                        // frame. The native bars are restored, and the early return skips all the
-                        // Dispose calls below.
+                        // frame. The native bars are restored, and the resources created so far
+                        // are disposed before the early return.
                         if (text_size_y_arrow < 4 && text_size_x_max < 4 && min_height < 4)
                         {
                             ChartBars.Properties.ChartStyle.Stroke = ChartBarsPropertiesChartStyleStroke;
@@ -729,6 +729,13 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                             ChartBars.Properties.ChartStyle.UpBrush = ChartBarsPropertiesChartStyleUpBrush;
                             ChartBars.Properties.ChartStyle.DownBrush = ChartBarsPropertiesChartStyleDownBrush;
                             ForceRefresh();
+                            font_.Dispose(); font_1.Dispose(); font_summary.Dispose(); font_IndicatorContent.Dispose();
+                            cell_background_color_NT73.Dispose(); cell_font_color_NT73.Dispose(); cell_candle_stroke_color_NT73.Dispose(); grid_color_NT73.Dispose();
+                            cell_profile_stroke_color_NT73.Dispose(); profile_border_brush.Dispose(); profile_brush.Dispose(); profile_brush_NT73.Dispose();
+                            cell_candle_bull_color_NT73.Dispose(); cell_candle_bear_color_NT73.Dispose(); POC_fill_NT73.Dispose(); POC_stroke_NT73.Dispose();
+                            cell_stroke_NT73.Dispose(); unfinishedBrushAsk.Dispose(); unfinishedBrushBid.Dispose(); imbalanceBrushAsk.Dispose(); imbalanceBrushBid.Dispose();
+                            alternativeImbalanceBrushAsk.Dispose(); alternativeImbalanceBrushBid.Dispose(); mProfileOut.Dispose(); mProfileIn.Dispose();
+                            imbalanceColor_NT73.Dispose(); alternativeImbalanceColor_NT73.Dispose(); vahValColor_NT73.Dispose(); gridStyle.Dispose();
                             return;
                         }
 
@@ -2114,7 +2121,12 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
             // failed render. It uses the shifted line price.
             if (Show_Last_Price && !ModifyBasis_Drag_Mode)
             {
-                double lastPrice = (double)CANDLES.Last().Value.close;
+                double lastPrice;
+                lock (Receive_Object)
+                {
+                    if (CANDLES.Count == 0) return;
+                    lastPrice = (double)CANDLES.Last().Value.close;
+                }
                 double linePrice = lastPrice + ModifyBasis * TickSize;
                 string lastPriceString = "   " + lastPrice.ToString("F" + EvraLor_TickSize_DigitsAfterComa.ToString()).Replace(',', '.') + "  ";
                 int y = chartScale.GetYByValue(linePrice);
