@@ -77,12 +77,15 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                 // The legend text color is chosen for contrast with the fill, not taken from
                 // fontColor.
                 CellFontMedia = ContrastColor(Footprint_Types.ExtensionMethods.ToColor(current_color));
+                CellFontdx.Dispose();
                 CellFontdx = CellFontMedia.ToDxBrush(RenderTarget);
                 if (textsize > 0)
                 {
                     RenderTarget.DrawText(Description, SummaryFormatNormal, new SharpDX.RectangleF(x + 4, y, w - 4, h - 1), CellFontdx);
                 }
             }
+            CellBackgrounddx.Dispose();
+            CellFontdx.Dispose();
         }
 
         //candlestick cell drawer
