@@ -123,9 +123,10 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 
             bool prefetch = false;
 
-            // New data is requested only once the chart's newest bar has reached the newest stored
-            // candle's time, so the feed is not asked again while it is still ahead of the chart.
-            if (Bars.GetTime(Bars.Count - 1) >= CANDLES.Last().Key)
+            // New data is requested while nothing is stored, or once the chart's newest bar has
+            // reached the newest stored candle's time, so the feed is not asked again while it is
+            // still ahead of the chart.
+            if (CANDLES.Count == 0 || Bars.GetTime(Bars.Count - 1) >= CANDLES.Last().Key)
             {
                 prefetch = true;
             }
