@@ -370,6 +370,8 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
           Height = panel_height,
           Margin = new Thickness(0,0,0,0),
         };
+        GUI_Border.MouseLeftButtonDown += PanelMove_MouseDown;
+        GUI_Border.MouseMove += PanelMove_MouseMove;
         GUI_Panel.Children.Add(GUI_Border);
         GUI_Panel.Children.Add(GUI_Grid);
         UserControlCollection.Add(GUI_Panel);
