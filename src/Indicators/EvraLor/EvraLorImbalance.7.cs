@@ -236,10 +236,10 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 				s=s3+neww+s4;
 				t.Text=s;	
 			}
-			else
+			else if(neww!="")
 			{
 				// With a selection, the typed character replaces the selected text. A filtered key
-				// leaves the selection deleted and inserts nothing.
+				// leaves the selected text in place and inserts nothing.
 				t.Text=t.Text.Remove(t.SelectionStart,t.SelectionLength).Insert(t.SelectionStart,neww);
 			}
 			
