@@ -164,8 +164,8 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 				// second separator at indices 4 and 5 when custom cells are set. For example, type
 				// value 3 becomes 4, or 6 with custom cells.
 				if (selected_type > 2) { selected_type = selected_type +1; }
+				if (selected_type > 3 && CustomTypeEnabled) { selected_type = selected_type + 2; }
 				if (MarketProfile_Type == ProfileTypes.Custom_From_Properties && CustomTypeEnabled) { selected_type = 4; }
-				if (selected_type > 4 && CustomTypeEnabled) { selected_type = selected_type + 2; }
 				selected_profile(selected_type);
 
 				if (Number_of_Profiles == -1) { automatic_profile_number=true; }
@@ -530,9 +530,12 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 							
 							// Adds empty levels for prices traded live but not yet in the
 							// downloaded profile, so the merge loop below visits them.
-							foreach (KeyValuePair<decimal, bool> kvp in CurrentCluster) 
+							lock (OnlineObject) 
 							{
-								if (!MARKETPROFILE[myprofile].ContainsKey(kvp.Key)) { MARKETPROFILE[myprofile][kvp.Key] = new MP { volume = 0, delta = 0, ask = 0, bid = 0 }; }
+								foreach (KeyValuePair<decimal, bool> kvp in CurrentCluster) 
+								{
+									if (!MARKETPROFILE[myprofile].ContainsKey(kvp.Key)) { MARKETPROFILE[myprofile][kvp.Key] = new MP { volume = 0, delta = 0, ask = 0, bid = 0 }; }
+								}
 							}
 						}
 					}
@@ -604,7 +607,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 								MaxSpot = 1/MinSpot; MinSpot = 1/old_value;
 								old_value = VAH;
 								VAH = 1/VAL; VAL = 1/old_value;
-								local_delta_max = -1*local_delta_max;
+								local_delta_max = Math.Abs(local_delta_max);
 								long backup_value = local_ask_max;
 								local_ask_max = local_bid_max; local_bid_max = backup_value;
 							}
