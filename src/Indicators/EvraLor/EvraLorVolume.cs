@@ -222,7 +222,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                 
                 // The scan starts from the oldest bar and later narrows to the newest three (see
                 // IndicatorBuild).
-                last_counted_bar = ChartBars.Count;
+                last_counted_bar = ChartBars != null ? ChartBars.Count : 0;
 				
                 // Set Days to Load			
                 if (Days_in_History == 0)
@@ -2142,6 +2142,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 				
 				// A bar whose alert value exceeds the threshold is drawn in the alert colour at
 				// its full height. Otherwise the normal volume is drawn.
+				dxColorNormal.Dispose();
 				if(Math.Abs(Convert.ToInt64(VolumesAlert.GetValueAt(idx))) > Alert_Size && Alert_Enabled)
 				{
 					histval 	= VolumesAlert.GetValueAt(idx);
@@ -2182,6 +2183,8 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 	
 					histval = Volumes.GetValueAt(idx);
 					histval2 = Volumes.GetValueAt(idx);
+					dxColorNormal.Dispose();
+					dxShadowColor.Dispose();
 	
 
 					dxColorNormal	= barColorNormal.ToDxBrush(RenderTarget);
@@ -2219,6 +2222,8 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 				// Plot Overlay
 				if(overlayinfo == OverlayData.Delta || overlayinfo == OverlayData.Ask_or_Bid)
 				{
+					dxColorNormal.Dispose();
+					dxShadowColor.Dispose();
 					open = 0; high = 0; low = 0; close = 0;
 					
 					if(overlayinfo == OverlayData.Delta)
