@@ -562,7 +562,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 								// partial minute is removed, and the live previous-minute delta is
 								// added in its place. The current-minute delta is added only when
 								// that minute still falls inside this bar.
-								delta						= DeltaData[opentime] - lastknowndelta + prev_min_delta;
+								delta						= delta - lastknowndelta + prev_min_delta;
 								if (dt_current_min_time < closetime)
 								{
 									delta					= delta + current_min_delta;
@@ -570,7 +570,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 							}
 							if (dt_last_delta_time == dt_current_min_time)
 							{
-								delta						= DeltaData[opentime] - lastknowndelta + current_min_delta;
+								delta						= delta - lastknowndelta + current_min_delta;
 							}
 						}
 						catch (Exception)
