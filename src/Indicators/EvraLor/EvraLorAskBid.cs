@@ -303,7 +303,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 				BuildGUI();
 				
 				// The first build pass covers every loaded bar.
-				last_counted_bar = ChartBars.Count;
+				last_counted_bar = ChartBars != null ? ChartBars.Count : 0;
 				
 				// With Days_in_History at 0, the history length covers the whole chart span plus 2
 				// days. For example, a first bar 10 days old requests 12 days.

@@ -105,7 +105,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 
 				BuildGUI();
 				
-				last_counted_bar = ChartBars.Count;
+				last_counted_bar = ChartBars != null ? ChartBars.Count : 0;
 				
 				// With "Days to Load" set to 0, the request covers every day since the first chart
 				// bar plus two days. For example, a first bar 10 days ago gives 12 days.

@@ -279,7 +279,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 				GUI = Gui;
 				DefaultValues();
 				BuildGUI();
-				last_counted_bar 									= ChartBars.Count;
+				last_counted_bar 									= ChartBars != null ? ChartBars.Count : 0;
 				if (Days_in_History == 0) 
 				{
 					// Zero days means loading enough history to cover the first chart bar, plus a

@@ -184,7 +184,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 				GUI											= Gui;
 				DefaultValues();
 				BuildGUI();
-				last_counted_bar							= ChartBars.Count;
+				last_counted_bar							= ChartBars != null ? ChartBars.Count : 0;
 				
 				// History Length in Days
 				if (Days_in_History == 0) {
