@@ -268,7 +268,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
             {
                 int this_index = -1;
                 int ix = -1;
-                for (int i = 0; i < ChartControl.Indicators.Count; i++)
+                for (int i = 0; ChartControl != null && i < ChartControl.Indicators.Count; i++)
                 {
                     if (this.GetType() == ChartControl.Indicators[i].GetType() && this_index == -1)
                         this_index = i;
@@ -767,7 +767,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                 System.Windows.MessageBox.Show(MsgBox_Text_Instrument_Not_Supported, "Instrument not supported");
                 int this_index = -1;
                 int ix = -1;
-                for (int i = 0; i < ChartControl.Indicators.Count; i++)
+                for (int i = 0; ChartControl != null && i < ChartControl.Indicators.Count; i++)
                 {
                     if (this.GetType() == ChartControl.Indicators[i].GetType() && this_index == -1)
                         this_index = i;
