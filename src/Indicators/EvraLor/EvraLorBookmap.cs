@@ -2258,7 +2258,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
                 insert = LeftPiece + aChar + RightPiece;
                 txt.Text = insert;
             }
-            else
+            else if (aChar != "")
                 txt.Text = txt.Text.Replace(txt.Text.Substring(txt.SelectionStart, txt.SelectionLength), aChar);
             if (aChar != "")
                 txt.SelectionStart = pos + 1;

@@ -2404,7 +2404,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 				inputString = start + keyString + end;
 				txt.Text = inputString;
 			}
-			else
+			else if (keyString != "")
 			{
 				txt.Text = txt.Text.Remove(txt.SelectionStart, txt.SelectionLength).Insert(txt.SelectionStart, keyString);
 			}

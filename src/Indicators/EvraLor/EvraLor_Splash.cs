@@ -2925,7 +2925,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 			if (setTextBox.SelectionLength==0) {
 				oldText = leftOfCursor + newValue + rightOfCursor;
 				setTextBox.Text = oldText;
-			} else {
+			} else if (newValue != "") {
 				setTextBox.Text = setTextBox.Text.Replace(setTextBox.Text.Substring(setTextBox.SelectionStart, setTextBox.SelectionLength), newValue);
 			}
 
