@@ -9,7 +9,6 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 		private const string Blank_20x20 = "iVBORw0KGgoAAAANSUhEUgAAABQAAAAUCAYAAACNiR0NAAAAFUlEQVR42mNgGAWjYBSMglEwCqgDAAZUAAEyx8IOAAAAAElFTkSuQmCC";
 		private const string Blank_32x32 = "iVBORw0KGgoAAAANSUhEUgAAACAAAAAgCAYAAABzenr0AAAAGklEQVR42u3BAQEAAACCIP+vbkhAAQAAAO8GECAAAcm1w7EAAAAASUVORK5CYII=";
 		private const string Blank_14x21 = "iVBORw0KGgoAAAANSUhEUgAAAA4AAAAVCAYAAAB2Wd+JAAAAEklEQVR42mNgGAWjYBSMgiEAAAStAAFr3Rz6AAAAAElFTkSuQmCC";
-		private const string Blank_120x100 = "iVBORw0KGgoAAAANSUhEUgAAAHgAAABkCAYAAABNcPQyAAAARUlEQVR42u3BMQEAAADCoPVPbQsvoAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAADga7vkAAHV7BHiAAAAAElFTkSuQmCC";
 
 		// Toolbar icons, 20 x 20.
 		private static string cd_logo_icon_normal() { return Blank_20x20; }
@@ -32,7 +31,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 		private static string modifybasis_hover() { return Blank_14x21; }
 
 		// The indicators window: its logo, 120 x 100, and its close, decrease and increase buttons, 20 x 20.
-		private static string EvraLor_Gray_Logo() { return Blank_120x100; }
+		private static string EvraLor_Gray_Logo() { return AddOns.EvraLorTools.Blank_120x100; }
 		private static string Remove_Icon() { return Blank_20x20; }
 		private static string Decrease_Icon() { return Blank_20x20; }
 		private static string Increase_Icon() { return Blank_20x20; }
