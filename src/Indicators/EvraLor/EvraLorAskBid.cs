@@ -1768,8 +1768,6 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 								(float)wickWidth-0.5f, 
 								yOpen - yClose),
 							tmpBrush);
-							
-						tmpBrush.Dispose();
 
 						if (shadowWidthh > 0)
 						RenderTarget.DrawRectangle(
@@ -1783,6 +1781,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 					}
 					
 					shadowBrush.Dispose();
+					tmpBrush.Dispose();
 					
 
 
@@ -1838,8 +1837,6 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 								(float)wickWidth-0.5f, 
 								yClose - yOpen),
 							tmpBrush);
-							
-						tmpBrush.Dispose();
 
 						if (shadowWidth > 0)
 						RenderTarget.DrawRectangle(
@@ -1853,6 +1850,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 					}
 					
 					shadowBrush.Dispose();
+					tmpBrush.Dispose();
 
 				}
 			}

@@ -861,7 +861,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 								// Values are parsed as Int32, so a volume or delta beyond that
 								// range throws and the row is dropped by the catch.
 								long volume 			= Convert.ToInt32(cols[1]);
-								long delta 				= Convert.ToInt32(cols[2]);
+								long delta 				= Convert.ToInt32(cols[2]) * (ReverseChart ? -1 : 1);
 								
 								// If this volume has been already loaded - use this info
 								if (VolumeData.ContainsKey(d)) {
@@ -884,7 +884,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 								lastknowntime			= cols[0].Substring(1);
 								lastknownminute			= cols[1];
 								lastknownvolume 		= Convert.ToInt64(cols[2]);
-								lastknowndelta			= Convert.ToInt64(cols[3]);
+								lastknowndelta			= Convert.ToInt64(cols[3]) * (ReverseChart ? -1 : 1);
 							}
 							
 							
@@ -1001,7 +1001,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 										
 										cm 			= d.ToString("dd.MM.yyyy HH:mm");
 										cmvol 		= Convert.ToInt64(cc[1]);
-										cmdelta 	= Convert.ToInt64(cc[2]);
+										cmdelta 	= Convert.ToInt64(cc[2]) * (ReverseChart ? -1 : 1);
 
 									}
 	
@@ -1013,7 +1013,7 @@ namespace NinjaTrader.NinjaScript.Indicators.EvraLor
 	
 										pm 			= d.ToString("dd.MM.yyyy HH:mm");
 										pmvol 		= Convert.ToInt64(pp[1]);
-										pmdelta 	= Convert.ToInt64(pp[2]);
+										pmdelta 	= Convert.ToInt64(pp[2]) * (ReverseChart ? -1 : 1);
 									}
 									
 									// Lock the important data for it
